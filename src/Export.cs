@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Aspose.Email.Mime;
 using dev_datatree.Nodes;
 using Aspose.Email.Storage.Pst;
 using Aspose.Email;
 using Aspose.Email.Clients.Imap;
-using Aspose.Email.Exceptions;
 using Aspose.Email.Mapi;
 using static System.Net.Mail.AttachmentCollection;
 using System.Net.Mail;
@@ -19,9 +17,7 @@ using iText.Kernel.Pdf.Filespec;
 using iText.Kernel.Pdf.Extgstate;
 using iText.Layout.Element;
 using iText.Kernel.Pdf.Canvas;
-using iText.Kernel.Pdf.Tagutils;
 using Aspose.Words;
-using iText.Layout.Renderer;
 using System.Linq;
 namespace QuaveLix
 {
@@ -617,7 +613,7 @@ namespace QuaveLix
                             {
                                 try
                                 {
-                                    mw = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(new FileStream(new_mbox_path, FileMode.Append, FileAccess.ReadWrite), false);
+                                    mw = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(new FileStream(new_mbox_path, FileMode.Append, FileAccess.Write), false);
 
                                 }
                                 catch (Exception xxe)
@@ -640,7 +636,7 @@ namespace QuaveLix
                             else
                             {
 
-                                mw = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(new FileStream(new_mbox_path, FileMode.Append, FileAccess.ReadWrite), false);
+                                mw = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(new FileStream(new_mbox_path, FileMode.Append, FileAccess.Write), false);
 
                             }
                         }
@@ -692,7 +688,7 @@ namespace QuaveLix
                             else
                             {
 
-                                mw = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(new FileStream(subfolder2, FileMode.Append, FileAccess.ReadWrite), false);
+                                mw = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(new FileStream(subfolder2, FileMode.Append, FileAccess.Write), false);
 
                             }
                             foreach (string file in Directory.GetFiles(files.FullPath, "*.eml", SearchOption.TopDirectoryOnly))

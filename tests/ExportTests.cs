@@ -1,0 +1,187 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using MailKit;
+using MailKit.Security;
+using MimeKit;
+using Xunit;
+
+// The tests share the static state of the program (variables).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace QuaveLix.Tests
+{
+    public class ExportTests : IDisposable
+    {
+        readonly string root = Directory.CreateTempSubdirectory("quavelix").FullName;
+        readonly string mail;
+        readonly string dest;
+
+        // The folder Mail: a message with an attachment, and the subfolder Inbox with two more.
+        public ExportTests()
+        {
+            mail = Path.Combine(root, "Mail");
+            dest = Path.Combine(root, "out");
+            Directory.CreateDirectory(Path.Combine(mail, "Inbox"));
+            writeEml(Path.Combine(mail, "a.eml"), "Quarterly report", true);
+            writeEml(Path.Combine(mail, "Inbox", "b.eml"), "Inbox b", false);
+            writeEml(Path.Combine(mail, "Inbox", "c.eml"), "Inbox c", false);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(root, true);
+        }
+
+        static void writeEml(string path, string subject, bool attach)
+        {
+            string eml = "From: Alice <alice@example.com>\nTo: Bob <bob@example.com>\nCc: carol@example.com\nSubject: " + subject
+                + "\nDate: Thu, 10 Dec 2026 09:30:00 +0000\nMIME-Version: 1.0\n";
+            string body = "Hello Bob,\nFrom here the report follows.\n";
+            if (attach)
+                eml += "Content-Type: multipart/mixed; boundary=XYZ\n\n--XYZ\nContent-Type: text/plain\n\n" + body
+                    + "--XYZ\nContent-Type: text/plain; name=note.txt\nContent-Disposition: attachment; filename=note.txt\nContent-Transfer-Encoding: base64\n\nYXR0YWNoZWQgbm90ZQ==\n--XYZ--\n";
+            else
+                eml += "Content-Type: text/plain\n\n" + body;
+            File.WriteAllText(path, eml);
+        }
+
+        static (int code, string output) run(params string[] args)
+        {
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                return (Program.Main(args), output.ToString());
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+        }
+
+        static int countMbox(string path)
+        {
+            using (FileStream stream = File.OpenRead(path))
+            {
+                MimeParser parser = new MimeParser(stream, MimeFormat.Mbox);
+                int count = 0;
+                for (; !parser.IsEndOfStream; count++)
+                {
+                    parser.ParseMessage();
+                }
+                return count;
+            }
+        }
+
+        string exported(string folder, string ext)
+        {
+            return Path.Combine(dest, folder, "Quarterly report-10-12-2026[0]." + ext);
+        }
+
+        [Fact]
+        public void Eml_WritesEachMessageUnderItsFolderAndReportsEachItem()
+        {
+            string loose = Path.Combine(root, "Loose", "d.eml");
+            Directory.CreateDirectory(Path.GetDirectoryName(loose));
+            writeEml(loose, "Loose d", false);
+
+            (int code, string output) = run("eml", dest, mail, loose);
+
+            Assert.Equal(0, code);
+            Assert.Equal("Quarterly report", MimeMessage.Load(exported("Mail", "eml")).Subject);
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(dest, "Mail", "Inbox"), "*.eml").Length);
+            Assert.True(File.Exists(Path.Combine(dest, "Loose d-10-12-2026[3].eml")));
+            Assert.Contains(mail + " : Completed : 1 of 1", output);
+            Assert.Contains(Path.Combine(mail, "Inbox") + " : Completed : 2 of 2", output);
+            Assert.Contains(loose + " : Completed : 1 of 1", output);
+            Assert.Contains("Folder : " + mail, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Log.txt")));
+        }
+
+        [Fact]
+        public void Msg_WritesOutlookMessages()
+        {
+            run("MSG", dest, mail);
+
+            byte[] msg = File.ReadAllBytes(exported("Mail", "msg"));
+            Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, msg.Take(4));
+            Assert.Contains("Quarterly report", Encoding.Unicode.GetString(msg));
+        }
+
+        [Fact]
+        public void Html_WritesTheHeaderAndBodyAndSavesTheAttachment()
+        {
+            run("html", dest, mail);
+
+            string page = File.ReadAllText(exported("Mail", "html"));
+            Assert.Contains("<b>Subject:</b> Quarterly report", page);
+            Assert.Contains("Hello Bob,<br>", page);
+            Assert.Equal("attached note", File.ReadAllText(Path.Combine(dest, "Mail", "Attachments", "note.txt")));
+        }
+
+        [Fact]
+        public void Mht_WritesThePageAsMultipartRelated()
+        {
+            run("mht", dest, mail);
+
+            MimeMessage mht = MimeMessage.Load(exported("Mail", "mht"));
+            Assert.IsType<MultipartRelated>(mht.Body);
+            Assert.Contains("<b>From:</b>", mht.HtmlBody);
+            Assert.Contains("Hello Bob,", mht.HtmlBody);
+        }
+
+        [Fact]
+        public void Csv_WritesAHeaderAndARowPerMessageInEachFolder()
+        {
+            run("csv", dest, mail);
+
+            string[] rows = File.ReadAllText(Path.Combine(dest, "Mail", "BelvoTo.csv")).Split("\r\n");
+            Assert.StartsWith("\uFEFF\"Date\",\"Subject\",\"Body\"", rows[0]);
+            Assert.StartsWith("\"12/10/2026 09:30:00\",\"Quarterly report\",\"Hello Bob,", rows[1]);
+            Assert.EndsWith("\",\"alice@example.com\",\"Bob\",\"carol@example.com\",\"note.txt; \",\"" + Path.Combine(dest, "Mail", "Attachments") + "\",", rows[1]);
+            Assert.Equal(3, File.ReadAllText(Path.Combine(dest, "Mail", "Inbox", "BelvoTo.csv")).Split("\r\n").Length);
+        }
+
+        [Theory]
+        [InlineData("1", "alice@example.com-Quarterly report-2026-12-10[0].eml")]
+        [InlineData("3", "10-12-2026-alice@example.com-Quarterly report[0].eml")]
+        [InlineData("7", "12-10-2026-Quarterly report-alice@example.com[0].eml")]
+        [InlineData("9", "[0].eml")]
+        public void NameType_ChoosesTheFileName(string nameType, string fileName)
+        {
+            run("eml", dest, Path.Combine(mail, "a.eml"), "-name", nameType);
+
+            Assert.Equal(new[] { fileName }, Directory.GetFiles(dest).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void DemoEdition_ExportsAtMost25MessagesPerItem()
+        {
+            string many = Path.Combine(root, "Many");
+            Directory.CreateDirectory(many);
+            for (int i = 0; i < 26; i++)
+            {
+                writeEml(Path.Combine(many, i + ".eml"), "Message " + i, false);
+            }
+
+            (int code, string output) = run("eml", dest, many);
+
+            Assert.Equal(25, Directory.GetFiles(Path.Combine(dest, "Many")).Length);
+            Assert.Contains("Many : Completed : 25 of 26", output);
+        }
+
+        [Fact]
+        public void Start_PrintsTheUsageForMissingArgumentsOrAnUnknownType()
+        {
+            (int code, string output) = run();
+            Assert.Equal(1, code);
+            Assert.StartsWith("usage: QuaveLix TYPE DESTINATION SOURCE...", output);
+            Assert.Equal(1, run("xls", dest, mail).code);
+        }
+    }
+}
