@@ -183,5 +183,153 @@ namespace QuaveLix.Tests
             Assert.StartsWith("usage: QuaveLix TYPE DESTINATION SOURCE...", output);
             Assert.Equal(1, run("xls", dest, mail).code);
         }
+
+        [Fact]
+        public void Pdf_EmbedsTheAttachmentAndStampsTheDemoEdition()
+        {
+            run("pdf", dest, mail, "-embed");
+
+            string pdf = exported("Mail", "pdf");
+            iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(pdf);
+            Assert.Contains("(BelvoTo Demo Version)", Encoding.Latin1.GetString(reader.GetPageContent(1)));
+            reader.Close();
+            Assert.Contains("/F(note.txt)", File.ReadAllText(pdf, Encoding.Latin1));
+            Assert.False(Directory.Exists(Path.Combine(dest, "Mail", "Attachments")));
+        }
+
+        [Fact]
+        public void Doc_WritesAnRtfDocumentAndNoPage()
+        {
+            run("doc", dest, mail);
+
+            string doc = File.ReadAllText(exported("Mail", "doc"));
+            Assert.StartsWith("{\\rtf1", doc);
+            Assert.Contains("Quarterly report", doc);
+            Assert.Empty(Directory.GetFiles(dest, "*.html", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void Txt_WritesTheTextWithoutTagsAndNoPage()
+        {
+            run("txt", dest, mail);
+
+            string text = File.ReadAllText(exported("Mail", "txt"));
+            Assert.StartsWith("From: \"Alice\" <alice@example.com>\n", text);
+            Assert.Contains("\nSubject: Quarterly report\n\nHello Bob,\nFrom here the report follows.\n", text);
+            Assert.Empty(Directory.GetFiles(dest, "*.html", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void Mbox_AppendsLooseFilesToOneMailbox()
+        {
+            string a = Path.Combine(mail, "a.eml");
+            string b = Path.Combine(mail, "Inbox", "b.eml");
+            run("mbox", dest, a, b);
+            (int code, string output) = run("mbox", dest, a, b);
+
+            Assert.Equal(4, countMbox(Path.Combine(dest, "BelvoTo.mbox")));
+            Assert.Contains(b + " : Completed : 1 of 1", output);
+        }
+
+        [Fact]
+        public void Thunderbird_WritesTheFolderTreeAsMailboxes()
+        {
+            run("thunderbird", dest, mail);
+
+            Assert.Equal(1, countMbox(Path.Combine(dest, "Mail")));
+            Assert.Equal(2, countMbox(Path.Combine(dest, "Mail.sbd", "Inbox")));
+        }
+
+        [Fact]
+        public void Pst_KeepsTheFolderTreeAndMessages()
+        {
+            run("pst", dest, mail);
+
+            using (ZipArchive pst = ZipFile.OpenRead(Directory.GetFiles(dest, "*_BelvoTo.pst").Single()))
+            {
+                string[] entries = pst.Entries.Select(e => e.FullName).ToArray();
+                Assert.Equal(new[] { "Mail/", "Mail/Inbox/" }, entries.Where(e => e.EndsWith("/")));
+                Assert.Single(entries, e => e.StartsWith("Mail/") && e.Count(c => c == '/') == 1 && e.EndsWith(".eml"));
+                Assert.Equal(2, entries.Count(e => e.StartsWith("Mail/Inbox/") && e.EndsWith(".eml")));
+            }
+        }
+
+        // Dovecot's configuration from ../shared/notes.md, in a temporary folder, on 127.0.0.1 only.
+        const string dovecotConf = @"base_dir = DIR/run
+state_dir = DIR/state
+log_path = DIR/dovecot.log
+protocols = imap
+first_valid_uid = 1
+listen = 127.0.0.1
+ssl = no
+disable_plaintext_auth = no
+auth_mechanisms = plain login
+default_internal_user = dovecot
+default_login_user = dovenull
+mail_location = maildir:DIR/mail/%u:LAYOUT=fs
+namespace inbox {
+  inbox = yes
+  separator = /
+}
+passdb {
+  driver = passwd-file
+  args = DIR/users
+}
+userdb {
+  driver = static
+  args = uid=dovecot gid=dovecot home=DIR/mail/%u
+}
+service imap-login {
+  inet_listener imap {
+    address = 127.0.0.1
+    port = 10143
+  }
+}
+";
+
+        [Fact]
+        public void Imap_UploadsTheFolderTreeUnderTheRootFolder()
+        {
+            string server = Path.Combine(root, "dovecot");
+            Directory.CreateDirectory(Path.Combine(server, "mail"));
+            File.WriteAllText(Path.Combine(server, "users"), "tester:{PLAIN}secret\n");
+            File.WriteAllText(Path.Combine(server, "dovecot.conf"), dovecotConf.Replace("DIR", server));
+            Process.Start("chmod", "755 " + root + " " + server).WaitForExit();
+            Process.Start("chown", "dovecot:dovecot " + Path.Combine(server, "mail")).WaitForExit();
+            Process.Start("dovecot", "-c " + Path.Combine(server, "dovecot.conf")).WaitForExit();
+            try
+            {
+                for (int i = 0; i < 50 && !new TcpClient().ConnectAsync("127.0.0.1", 10143).Wait(100); i++)
+                {
+                }
+                string loose = Path.Combine(root, "Loose", "d.eml");
+                Directory.CreateDirectory(Path.GetDirectoryName(loose));
+                writeEml(loose, "Loose d", false);
+
+                Assert.Equal(0, run("imap", "imap://tester:secret@127.0.0.1:10143/BelvoTo", mail, loose).code);
+                Assert.Equal(0, run("IMAP", "imap://tester:secret@127.0.0.1:10143/BelvoTo", mail, loose).code);
+                (int code, string output) = run("imap", "imap://tester:wrong@127.0.0.1:10143/BelvoTo", mail);
+                Assert.Equal(1, code);
+                Assert.Contains("Authentication failed", output);
+
+                using (MailKit.Net.Imap.ImapClient client = new MailKit.Net.Imap.ImapClient())
+                {
+                    client.Connect("127.0.0.1", 10143, SecureSocketOptions.None);
+                    client.Authenticate("tester", "secret");
+                    Assert.Equal(new[] { "BelvoTo/Loose", "BelvoTo/Mail" }, client.GetFolder("BelvoTo").GetSubfolders().Select(f => f.FullName).OrderBy(n => n));
+                    foreach ((string name, int count) in new[] { ("BelvoTo/Mail", 2), ("BelvoTo/Mail/Inbox", 4), ("BelvoTo/Loose", 2) })
+                    {
+                        IMailFolder folder = client.GetFolder(name);
+                        folder.Open(FolderAccess.ReadOnly);
+                        Assert.Equal(count, folder.Count);
+                        Assert.Contains(folder.GetMessage(0).Subject, new[] { "Quarterly report", "Inbox b", "Inbox c", "Loose d" });
+                    }
+                }
+            }
+            finally
+            {
+                Process.Start("kill", File.ReadAllText(Path.Combine(server, "run", "master.pid")).Trim()).WaitForExit();
+            }
+        }
     }
 }
