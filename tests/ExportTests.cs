@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using MailKit;
 using MailKit.Security;
@@ -169,7 +168,7 @@ namespace QuaveLix.Tests
                 writeEml(Path.Combine(many, i + ".eml"), "Message " + i, false);
             }
 
-            (int code, string output) = run("eml", dest, many);
+            string output = run("eml", dest, many).output;
 
             Assert.Equal(25, Directory.GetFiles(Path.Combine(dest, "Many")).Length);
             Assert.Contains("Many : Completed : 25 of 26", output);
@@ -225,7 +224,7 @@ namespace QuaveLix.Tests
             string a = Path.Combine(mail, "a.eml");
             string b = Path.Combine(mail, "Inbox", "b.eml");
             run("mbox", dest, a, b);
-            (int code, string output) = run("mbox", dest, a, b);
+            string output = run("mbox", dest, a, b).output;
 
             Assert.Equal(4, countMbox(Path.Combine(dest, "BelvoTo.mbox")));
             Assert.Contains(b + " : Completed : 1 of 1", output);
@@ -296,12 +295,10 @@ service imap-login {
             File.WriteAllText(Path.Combine(server, "dovecot.conf"), dovecotConf.Replace("DIR", server));
             Process.Start("chmod", "755 " + root + " " + server).WaitForExit();
             Process.Start("chown", "dovecot:dovecot " + Path.Combine(server, "mail")).WaitForExit();
+            // dovecot returns once its master listens.
             Process.Start("dovecot", "-c " + Path.Combine(server, "dovecot.conf")).WaitForExit();
             try
             {
-                for (int i = 0; i < 50 && !new TcpClient().ConnectAsync("127.0.0.1", 10143).Wait(100); i++)
-                {
-                }
                 string loose = Path.Combine(root, "Loose", "d.eml");
                 Directory.CreateDirectory(Path.GetDirectoryName(loose));
                 writeEml(loose, "Loose d", false);
