@@ -31,9 +31,11 @@ namespace QuaveLix
 
         public static void save()
         {
-            variables.emailCount = 0;
-            foreach (Node files in variables.selectedFiles)
+            try
             {
+                variables.emailCount = 0;
+                foreach (Node files in variables.selectedFiles)
+                {
                     if (variables.stopExport)
                         break;
 
@@ -124,10 +126,17 @@ namespace QuaveLix
                     variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
                     variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
                     variables.fileCount++;
+                }
+                Log.WriteLog("\n\n");
+                Log.WriteLog("Destination Path : " + variables.destination);
+                variables.exportStatus = "";
             }
-            Log.WriteLog("\n\n");
-            Log.WriteLog("Destination Path : " + variables.destination);
-            variables.exportStatus = "";
+            catch (Exception e)
+            {
+                Log.WriteErrorLog(e.Message);
+                variables.exportStatus = "Failed";
+                variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
+            }
         }
 
         public static void getmessages(Aspose.Email.MailMessage mailmessage, Aspose.Email.Mapi.MapiMessage mapiMsg, string filename, string destPath)
@@ -182,7 +191,7 @@ namespace QuaveLix
                             attachmentsNames += "; ";
                         }
 
-                        attachmentName.Trim();
+                        attachmentName = attachmentName.Trim();
                         attachmentName = attachmentName.Replace(':', '_');
                         attachmentName = attachmentName.Replace('*', '_');
                         attachmentName = attachmentName.Replace('?', '_');
@@ -226,74 +235,77 @@ namespace QuaveLix
                 }
                 catch (Exception) { }
 
-                try
+                if (attachmentsNames.Length == 0)
                 {
-                    foreach (Aspose.Email.Mapi.MapiAttachment attach in ((List<Aspose.Email.Mapi.MapiAttachment>)((Aspose.Email.Mapi.MapiMessageItemBase)(Aspose.Email.Mapi.MapiMessage.FromMailMessage(mailmessage, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat))).Attachments))
+                    try
                     {
-                        String attachmentName = String.Empty;
-
-                        if (attach.LongFileName != null)
+                        foreach (Aspose.Email.Mapi.MapiAttachment attach in ((List<Aspose.Email.Mapi.MapiAttachment>)((Aspose.Email.Mapi.MapiMessageItemBase)(Aspose.Email.Mapi.MapiMessage.FromMailMessage(mailmessage, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat))).Attachments))
                         {
-                            attachmentName = attach.LongFileName;
-                        }
-                        else if (attach.DisplayName != null)
-                        {
-                            attachmentName = attach.DisplayName;
-                        }
-                        else if (attach.FileName != null)
-                        {
-                            attachmentName = attach.FileName;
-                        }
+                            String attachmentName = String.Empty;
 
-                        if (attachmentName.Length > 0)
-                        {
-                            attachmentsNames += attachmentName;
-                            attachmentsNames += "; ";
+                            if (attach.LongFileName != null)
+                            {
+                                attachmentName = attach.LongFileName;
+                            }
+                            else if (attach.DisplayName != null)
+                            {
+                                attachmentName = attach.DisplayName;
+                            }
+                            else if (attach.FileName != null)
+                            {
+                                attachmentName = attach.FileName;
+                            }
+
+                            if (attachmentName.Length > 0)
+                            {
+                                attachmentsNames += attachmentName;
+                                attachmentsNames += "; ";
+                            }
+
+                            attachmentName = attachmentName.Trim();
+                            attachmentName = attachmentName.Replace(':', '_');
+                            attachmentName = attachmentName.Replace('*', '_');
+                            attachmentName = attachmentName.Replace('?', '_');
+                            attachmentName = attachmentName.Replace('>', '_');
+                            attachmentName = attachmentName.Replace('<', '_');
+                            attachmentName = attachmentName.Replace('|', '_');
+                            attachmentName = attachmentName.Replace('"', '_');
+                            attachmentName = attachmentName.Replace("\\", "_");
+                            attachmentName = attachmentName.Replace("/", "_");
+                            attachmentName = attachmentName.Replace("\t", "_");
+                            attachmentName = attachmentName.Replace("\n", "_");
+
+                            if (!Directory.Exists(destinationDir))
+                            {
+                                Directory.CreateDirectory(destinationDir);
+                            }
+
+                            String attachFullName = Path.Combine(destinationDir, attachmentName);
+                            var exten = new FileInfo(attachFullName).Extension;
+                            var foundName = attachmentName;
+
+                            if (exten.Length > 0)
+                            {
+                                foundName = attachmentName.Substring(0, attachmentName.Length - exten.Length);
+                            }
+                            else
+                            {
+                                exten = "";
+                            }
+
+                            int i = 0;
+
+                            while (File.Exists(attachFullName))
+                            {
+                                attachFullName = destinationDir + "/" + foundName + "_" + i + exten;
+                                i++;
+                            }
+
+                            attach.Save(attachFullName);
                         }
-
-                        attachmentName.Trim();
-                        attachmentName = attachmentName.Replace(':', '_');
-                        attachmentName = attachmentName.Replace('*', '_');
-                        attachmentName = attachmentName.Replace('?', '_');
-                        attachmentName = attachmentName.Replace('>', '_');
-                        attachmentName = attachmentName.Replace('<', '_');
-                        attachmentName = attachmentName.Replace('|', '_');
-                        attachmentName = attachmentName.Replace('"', '_');
-                        attachmentName = attachmentName.Replace("\\", "_");
-                        attachmentName = attachmentName.Replace("/", "_");
-                        attachmentName = attachmentName.Replace("\t", "_");
-                        attachmentName = attachmentName.Replace("\n", "_");
-
-                        if (!Directory.Exists(destinationDir))
-                        {
-                            Directory.CreateDirectory(destinationDir);
-                        }
-
-                        String attachFullName = Path.Combine(destinationDir, attachmentName);
-                        var exten = new FileInfo(attachFullName).Extension;
-                        var foundName = attachmentName;
-
-                        if (exten.Length > 0)
-                        {
-                            foundName = attachmentName.Substring(0, attachmentName.Length - exten.Length);
-                        }
-                        else
-                        {
-                            exten = "";
-                        }
-
-                        int i = 0;
-
-                        while (File.Exists(attachFullName))
-                        {
-                            attachFullName = destinationDir + "/" + foundName + "_" + i + exten;
-                            i++;
-                        }
-
-                        attach.Save(attachFullName);
                     }
+                    catch (Exception) { }
                 }
-                catch (Exception) { }
 
                 if (variables.exportType == "PDF")
                 {
@@ -328,7 +340,15 @@ namespace QuaveLix
                         Aspose.Words.Document doc = new Aspose.Words.Document(streamFile, loadOptions);
                         doc.Save(pdfName, Aspose.Words.SaveFormat.Pdf);
                     }
-                    catch { }
+                    catch (Exception e)
+                    {
+                        Log.WriteErrorLog(e.Message);
+                        if (File.Exists(filename))
+                        {
+                            File.Delete(filename);
+                        }
+                        return;
+                    }
 
                     var pdf_edit_Name = pdfName.Remove(pdfName.Length - 4);
                     pdf_edit_Name = pdf_edit_Name + "1" + ".pdf";
@@ -416,7 +436,7 @@ namespace QuaveLix
                         Aspose.Words.Document doc = new Aspose.Words.Document(streamFile, loadOptions);
                         doc.Save(wordName, Aspose.Words.SaveFormat.Doc);
                     }
-                    catch { }
+                    catch (Exception e) { Log.WriteErrorLog(e.Message); }
                     if (File.Exists(filename))
                     {
                         File.Delete(filename);
@@ -495,7 +515,7 @@ namespace QuaveLix
                             attachmentsNames += "; ";
                         }
 
-                        attachmentName.Trim();
+                        attachmentName = attachmentName.Trim();
                         attachmentName = attachmentName.Replace(':', '_');
                         attachmentName = attachmentName.Replace('*', '_');
                         attachmentName = attachmentName.Replace('?', '_');
@@ -569,9 +589,9 @@ namespace QuaveLix
 
         public static void savetoMBOX()
         {
+            MboxrdStorageWriter mw = null;
             try
             {
-                MboxrdStorageWriter mw = null;
                 variables.emailCount = 0;
                 foreach (Node files in variables.selectedFiles)
                 {
@@ -739,21 +759,31 @@ namespace QuaveLix
                 variables.exportStatus = "";
 
             }
-            catch
+            catch (Exception e)
             {
+                Log.WriteErrorLog(e.Message);
+                variables.exportStatus = "Failed";
+                variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
+            }
+            finally
+            {
+                if (mw != null)
+                {
+                    mw.Dispose();
+                }
             }
         }
 
 
         public static void savetoPST()
         {
+            Aspose.Email.Storage.Pst.PersonalStorage pst = null;
             try
             {
                 variables.emailCount = 0;
 
-                Aspose.Email.Storage.Pst.PersonalStorage pst = null;
                 string pstFile = variables.destination +
-                                           Path.DirectorySeparatorChar.ToString() + DateTime.Now.GetDateTimeFormats()[15] + "_BelvoTo.pst";
+                                           Path.DirectorySeparatorChar.ToString() + DateTime.Now.GetDateTimeFormats()[15].Replace(':', '_').Replace('/', '_') + "_BelvoTo.pst";
                 if (!File.Exists(pstFile))
                 {
                     pst = Aspose.Email.Storage.Pst.PersonalStorage.Create(pstFile, FileFormatVersion.Unicode);
@@ -956,8 +986,15 @@ namespace QuaveLix
                 }
 
             }
-            catch
+            catch (Exception e)
             {
+                Log.WriteErrorLog(e.Message);
+                variables.exportStatus = "Failed";
+                variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
+                if (pst != null)
+                {
+                    pst.Dispose();
+                }
             }
         }
 
@@ -1127,8 +1164,11 @@ namespace QuaveLix
                 Log.WriteLog("Destination Path : " + variables.destination);
                 variables.exportStatus = "";
             }
-            catch
+            catch (Exception e)
             {
+                Log.WriteErrorLog(e.Message);
+                variables.exportStatus = "Failed";
+                variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
             }
 
         }
@@ -1176,7 +1216,7 @@ namespace QuaveLix
                 catch { csvData += quote.ToString() + quote + comma; }
                 try
                 {
-                    csvData += quote + mapiMessageObj.Subject + quote + comma;//Subject
+                    csvData += quote + mapiMessageObj.Subject.Replace("\"", "") + quote + comma;//Subject
                 }
                 catch { csvData += quote.ToString() + quote + comma; }
                 try
@@ -1239,7 +1279,7 @@ namespace QuaveLix
                         {
                             attachmentsNames += attachmentName;
                             attachmentsNames += "; ";
-                            attachmentName.Trim();
+                            attachmentName = attachmentName.Trim();
                             attachmentName = attachmentName.Replace(':', '_');
                             attachmentName = attachmentName.Replace('*', '_');
                             attachmentName = attachmentName.Replace('?', '_');
@@ -1336,7 +1376,7 @@ namespace QuaveLix
                 }
                 else
                 {
-                    result_filename = msg_subject.Substring(0, subject_len - extra_len) + "-" + string_msgdate;
+                    result_filename = msg_subject.Substring(0, Math.Max(0, subject_len - extra_len)) + "-" + string_msgdate;
 
                 }
             }
@@ -1352,7 +1392,7 @@ namespace QuaveLix
                 }
                 else
                 {
-                    result_filename = msg_from + "-" + msg_subject.Substring(0, subject_len - extra_len) + "-" + string_msgdate;
+                    result_filename = msg_from + "-" + msg_subject.Substring(0, Math.Max(0, subject_len - extra_len)) + "-" + string_msgdate;
                 }
             }
 
@@ -1368,7 +1408,7 @@ namespace QuaveLix
                 }
                 else
                 {
-                    result_filename = msg_from + "-" + msg_subject.Substring(0, subject_len - extra_len) + "-" + string_msgdate;
+                    result_filename = msg_from + "-" + msg_subject.Substring(0, Math.Max(0, subject_len - extra_len)) + "-" + string_msgdate;
                 }
             }
 
@@ -1385,7 +1425,7 @@ namespace QuaveLix
                 }
                 else
                 {
-                    result_filename = string_msgdate + "-" + msg_from + "-" + msg_subject.Substring(0, subject_len - extra_len);
+                    result_filename = string_msgdate + "-" + msg_from + "-" + msg_subject.Substring(0, Math.Max(0, subject_len - extra_len));
                 }
             }
 
@@ -1401,7 +1441,7 @@ namespace QuaveLix
                 }
                 else
                 {
-                    result_filename = string_msgdate + "-" + msg_from + "-" + msg_subject.Substring(0, subject_len - extra_len);
+                    result_filename = string_msgdate + "-" + msg_from + "-" + msg_subject.Substring(0, Math.Max(0, subject_len - extra_len));
                 }
             }
 
@@ -1449,7 +1489,7 @@ namespace QuaveLix
                 }
                 else
                 {
-                    result_filename = string_msgdate + "-" + msg_subject.Substring(0, subject_len - extra_len) + "-" + msg_from;
+                    result_filename = string_msgdate + "-" + msg_subject.Substring(0, Math.Max(0, subject_len - extra_len)) + "-" + msg_from;
                 }
             }
 
@@ -1465,7 +1505,7 @@ namespace QuaveLix
                 }
                 else
                 {
-                    result_filename = string_msgdate + "-" + msg_from + "-" + msg_subject.Substring(0, subject_len - extra_len);
+                    result_filename = string_msgdate + "-" + msg_from + "-" + msg_subject.Substring(0, Math.Max(0, subject_len - extra_len));
                 }
             }
 

@@ -12,7 +12,8 @@ namespace QuaveLix
 
         public static int Main(string[] args)
         {
-            if (args.Length < 3 || !types.Contains(args[0].ToUpper()))
+            if (args.Length < 3 || !types.Contains(args[0].ToUpper())
+                || args.Where((arg, i) => arg == "-name" && (i + 1 == args.Length || !int.TryParse(args[i + 1], out _))).Any())
             {
                 Console.WriteLine("usage: QuaveLix TYPE DESTINATION SOURCE... [-name N] [-embed]");
                 Console.WriteLine("  TYPE: " + string.Join(", ", types));

@@ -45,7 +45,8 @@ namespace Aspose.Words
                 File.WriteAllText(path, ToText(html));
                 return;
             }
-            using (FileStream file = File.Create(path))
+            // Built in memory, so a page that fails to convert leaves no file.
+            using (MemoryStream file = new MemoryStream())
             {
                 iTextSharp.text.Document document = new iTextSharp.text.Document();
                 if (format == SaveFormat.Pdf)
@@ -58,6 +59,7 @@ namespace Aspose.Words
                     document.Add(element);
                 }
                 document.Close();
+                File.WriteAllBytes(path, file.ToArray());
             }
         }
 

@@ -100,6 +100,9 @@ namespace QuaveLix.Tests
             Assert.Contains(Path.Combine(mail, "Inbox") + " : Completed : 2 of 2", output);
             Assert.Contains(loose + " : Completed : 1 of 1", output);
             Assert.Contains("Folder : " + mail, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Log.txt")));
+
+            File.WriteAllText(loose, "");
+            Assert.Contains(loose + " : Failed : 0 of 1", run("eml", dest, loose).output);
         }
 
         [Fact]
@@ -121,6 +124,7 @@ namespace QuaveLix.Tests
             Assert.Contains("<b>Subject:</b> Quarterly report", page);
             Assert.Contains("Hello Bob,<br>", page);
             Assert.Equal("attached note", File.ReadAllText(Path.Combine(dest, "Mail", "Attachments", "note.txt")));
+            Assert.Single(Directory.GetFiles(Path.Combine(dest, "Mail", "Attachments")));
         }
 
         [Fact]
@@ -186,7 +190,9 @@ namespace QuaveLix.Tests
         [Fact]
         public void Pdf_EmbedsTheAttachmentAndStampsTheDemoEdition()
         {
-            run("pdf", dest, mail, "-embed");
+            // A page that fails to convert (an inline image that the replacement cannot load) is skipped.
+            File.WriteAllText(Path.Combine(mail, "Inbox", "pic.eml"), "Subject: Pic\nContent-Type: text/html\n\n<img src=\"cid:logo\">\n");
+            string output = run("pdf", dest, mail, "-embed").output;
 
             string pdf = exported("Mail", "pdf");
             iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(pdf);
@@ -194,6 +200,8 @@ namespace QuaveLix.Tests
             reader.Close();
             Assert.Contains("/F(note.txt)", File.ReadAllText(pdf, Encoding.Latin1));
             Assert.False(Directory.Exists(Path.Combine(dest, "Mail", "Attachments")));
+            Assert.Contains(Path.Combine(mail, "Inbox") + " : Completed : 3 of 3", output);
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(dest, "Mail", "Inbox")).Length);
         }
 
         [Fact]
@@ -228,6 +236,9 @@ namespace QuaveLix.Tests
 
             Assert.Equal(4, countMbox(Path.Combine(dest, "BelvoTo.mbox")));
             Assert.Contains(b + " : Completed : 1 of 1", output);
+
+            File.WriteAllText(b, "");
+            Assert.Contains(b + " : Failed : 0 of 1", run("mbox", dest, b).output);
         }
 
         [Fact]
@@ -308,6 +319,9 @@ service imap-login {
                 (int code, string output) = run("imap", "imap://tester:wrong@127.0.0.1:10143/BelvoTo", mail);
                 Assert.Equal(1, code);
                 Assert.Contains("Authentication failed", output);
+                string empty = Path.Combine(root, "Loose", "empty.eml");
+                File.WriteAllText(empty, "");
+                Assert.Contains(empty + " : Failed : 0 of 1", run("imap", "imap://tester:secret@127.0.0.1:10143/BelvoTo", empty).output);
 
                 using (MailKit.Net.Imap.ImapClient client = new MailKit.Net.Imap.ImapClient())
                 {
