@@ -41,10 +41,10 @@ namespace QuaveLix
 
                     variables.exportStatus = "In Progress";
                     variables.emailperfolderCount = 0;
-                    variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
-                    variables.totItemCountlist.Insert((int)variables.fileCount, (int)files.MSGCount);
-                    variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
-                    variables.pstfilesList.Insert((int)variables.fileCount, files.FullPath);
+                    variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
+                    variables.totItemCountlist.Insert(variables.fileCount, files.MSGCount);
+                    variables.exportStatlist.Insert(variables.fileCount, variables.exportStatus);
+                    variables.pstfilesList.Insert(variables.fileCount, files.FullPath);
                     variables.fileCountdisp++;
 
                     string export_file = null;
@@ -71,7 +71,7 @@ namespace QuaveLix
                         getmessages(mailmessage, mapiMsg, export_file, variables.destination);
                         variables.emailCount++;
                         variables.emailperfolderCount++;
-                        variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
+                        variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
                         Log.WriteLog("Conversion Status : Success");
 
                     }
@@ -109,7 +109,7 @@ namespace QuaveLix
                             getmessages(mailmessage, mapiMsg, export_file, subfolder);
                             variables.emailCount++;
                             variables.emailperfolderCount++;
-                            variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
+                            variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
 
                         }
                         Log.WriteLog("Total Files : " + files.MSGCount);
@@ -123,8 +123,8 @@ namespace QuaveLix
                     }
 
                     variables.exportStatus = "Completed";
-                    variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
-                    variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
+                    variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
+                    variables.exportStatlist.Insert(variables.fileCount, variables.exportStatus);
                     variables.fileCount++;
                 }
                 Log.WriteLog("\n\n");
@@ -135,7 +135,7 @@ namespace QuaveLix
             {
                 Log.WriteErrorLog(e.Message);
                 variables.exportStatus = "Failed";
-                variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
+                variables.exportStatlist.Insert(variables.fileCount, variables.exportStatus);
             }
         }
 
@@ -168,7 +168,7 @@ namespace QuaveLix
 
                 try
                 {
-                    foreach (Aspose.Email.Mapi.MapiAttachment attach in ((List<Aspose.Email.Mapi.MapiAttachment>)((Aspose.Email.Mapi.MapiMessageItemBase)(Aspose.Email.Mapi.MapiMessage.FromMailMessage(mailmessage, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat))).Attachments))
+                    foreach (Aspose.Email.Mapi.MapiAttachment attach in Aspose.Email.Mapi.MapiMessage.FromMailMessage(mailmessage, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat).Attachments)
                     {
                         String attachmentName = String.Empty;
 
@@ -239,7 +239,7 @@ namespace QuaveLix
                 {
                     try
                     {
-                        foreach (Aspose.Email.Mapi.MapiAttachment attach in ((List<Aspose.Email.Mapi.MapiAttachment>)((Aspose.Email.Mapi.MapiMessageItemBase)(Aspose.Email.Mapi.MapiMessage.FromMailMessage(mailmessage, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat))).Attachments))
+                        foreach (Aspose.Email.Mapi.MapiAttachment attach in Aspose.Email.Mapi.MapiMessage.FromMailMessage(mailmessage, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat).Attachments)
                         {
                             String attachmentName = String.Empty;
 
@@ -492,7 +492,7 @@ namespace QuaveLix
                 string destinationDir = Path.Combine(destPath, "Attachments");
                 try
                 {
-                    foreach (Aspose.Email.Mapi.MapiAttachment attach in ((List<Aspose.Email.Mapi.MapiAttachment>)((Aspose.Email.Mapi.MapiMessageItemBase)(Aspose.Email.Mapi.MapiMessage.FromMailMessage(mailmessage, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat))).Attachments))
+                    foreach (Aspose.Email.Mapi.MapiAttachment attach in Aspose.Email.Mapi.MapiMessage.FromMailMessage(mailmessage, Aspose.Email.Mapi.MapiConversionOptions.UnicodeFormat).Attachments)
                     {
                         String attachmentName = String.Empty;
 
@@ -600,10 +600,10 @@ namespace QuaveLix
 
                     variables.exportStatus = "In Progress";
                     variables.emailperfolderCount = 0;
-                    variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
-                    variables.totItemCountlist.Insert((int)variables.fileCount, (int)files.MSGCount);
-                    variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
-                    variables.pstfilesList.Insert((int)variables.fileCount, files.FullPath);
+                    variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
+                    variables.totItemCountlist.Insert(variables.fileCount, files.MSGCount);
+                    variables.exportStatlist.Insert(variables.fileCount, variables.exportStatus);
+                    variables.pstfilesList.Insert(variables.fileCount, files.FullPath);
                     variables.fileCountdisp++;
 
                     Aspose.Email.MailMessage mailMessage = null;
@@ -666,7 +666,7 @@ namespace QuaveLix
                         mw.WriteMessage(mailMessage);
                         variables.emailCount++;
                         variables.emailperfolderCount++;
-                        variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
+                        variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
                         Log.WriteLog("Conversion Status : Success");
 
                     }
@@ -729,7 +729,7 @@ namespace QuaveLix
                                 mw.WriteMessage(mailMessage);
                                 variables.emailCount++;
                                 variables.emailperfolderCount++;
-                                variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
+                                variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
 
                         }
 
@@ -744,8 +744,8 @@ namespace QuaveLix
                     }
 
                     variables.exportStatus = "Completed";
-                    variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
-                    variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
+                    variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
+                    variables.exportStatlist.Insert(variables.fileCount, variables.exportStatus);
                     variables.fileCount++;
                     if (mw != null)
                     {
@@ -763,7 +763,7 @@ namespace QuaveLix
             {
                 Log.WriteErrorLog(e.Message);
                 variables.exportStatus = "Failed";
-                variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
+                variables.exportStatlist.Insert(variables.fileCount, variables.exportStatus);
             }
             finally
             {
@@ -800,10 +800,10 @@ namespace QuaveLix
 
                     variables.exportStatus = "In Progress";
                     variables.emailperfolderCount = 0;
-                    variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
-                    variables.totItemCountlist.Insert((int)variables.fileCount, (int)files.MSGCount);
-                    variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
-                    variables.pstfilesList.Insert((int)variables.fileCount, files.FullPath);
+                    variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
+                    variables.totItemCountlist.Insert(variables.fileCount, files.MSGCount);
+                    variables.exportStatlist.Insert(variables.fileCount, variables.exportStatus);
+                    variables.pstfilesList.Insert(variables.fileCount, files.FullPath);
                     variables.fileCountdisp++;
 
                     Aspose.Email.MailMessage mailMessage = null;
@@ -854,13 +854,13 @@ namespace QuaveLix
                             }
                             variables.emailCount++;
                             variables.emailperfolderCount++;
-                            variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
+                            variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
                             continue;
                         }
                         parentfolder.AddMessage(mapiMsg);
                         variables.emailCount++;
                         variables.emailperfolderCount++;
-                        variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
+                        variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
                         Log.WriteLog("Conversion Status : Success");
                     }
                     else if (files.Type == "dir")
@@ -938,7 +938,7 @@ namespace QuaveLix
                                     }
                                     variables.emailCount++;
                                     variables.emailperfolderCount++;
-                                    variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
+                                    variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
                                     continue;
                                 }
                                 try
@@ -951,7 +951,7 @@ namespace QuaveLix
                                 }
                                 variables.emailCount++;
                                 variables.emailperfolderCount++;
-                                variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
+                                variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
 
                             }
                             Log.WriteLog("Total Files : " + files.MSGCount);
@@ -970,8 +970,8 @@ namespace QuaveLix
                     }
 
                     variables.exportStatus = "Completed";
-                    variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
-                    variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
+                    variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
+                    variables.exportStatlist.Insert(variables.fileCount, variables.exportStatus);
                     variables.fileCount++;
                 }
 
@@ -990,7 +990,7 @@ namespace QuaveLix
             {
                 Log.WriteErrorLog(e.Message);
                 variables.exportStatus = "Failed";
-                variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
+                variables.exportStatlist.Insert(variables.fileCount, variables.exportStatus);
                 if (pst != null)
                 {
                     pst.Dispose();
@@ -1028,10 +1028,10 @@ namespace QuaveLix
 
                     variables.exportStatus = "In Progress";
                     variables.emailperfolderCount = 0;
-                    variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
-                    variables.totItemCountlist.Insert((int)variables.fileCount, (int)files.MSGCount);
-                    variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
-                    variables.pstfilesList.Insert((int)variables.fileCount, files.FullPath);
+                    variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
+                    variables.totItemCountlist.Insert(variables.fileCount, files.MSGCount);
+                    variables.exportStatlist.Insert(variables.fileCount, variables.exportStatus);
+                    variables.pstfilesList.Insert(variables.fileCount, files.FullPath);
                     variables.fileCountdisp++;
 
                     Aspose.Email.MailMessage mailMessage = null;
@@ -1084,7 +1084,7 @@ namespace QuaveLix
                         variables.imapClient.AppendMessage(imapSubParent, mailMessage);
                         variables.emailCount++;
                         variables.emailperfolderCount++;
-                        variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
+                        variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
                         Log.WriteLog("Conversion Status : Success");
                     }
                     else if (files.Type == "dir")
@@ -1140,7 +1140,7 @@ namespace QuaveLix
                                 variables.imapClient.AppendMessage(imapSubParent, mailMessage);
                                 variables.emailCount++;
                                 variables.emailperfolderCount++;
-                                variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
+                                variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
                             }
                             Log.WriteLog("Total Files : " + files.MSGCount);
                             Log.WriteLog("Converted Files : " + variables.emailCount);
@@ -1154,8 +1154,8 @@ namespace QuaveLix
                     }
 
                     variables.exportStatus = "Completed";
-                    variables.totExportedCountlist.Insert((int)variables.fileCount, (int)variables.emailperfolderCount);
-                    variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
+                    variables.totExportedCountlist.Insert(variables.fileCount, variables.emailperfolderCount);
+                    variables.exportStatlist.Insert(variables.fileCount, variables.exportStatus);
                     variables.fileCount++;
                 }
 
@@ -1168,7 +1168,7 @@ namespace QuaveLix
             {
                 Log.WriteErrorLog(e.Message);
                 variables.exportStatus = "Failed";
-                variables.exportStatlist.Insert((int)variables.fileCount, variables.exportStatus);
+                variables.exportStatlist.Insert(variables.fileCount, variables.exportStatus);
             }
 
         }
@@ -1257,7 +1257,7 @@ namespace QuaveLix
                 string attachmentsNames = string.Empty;
                 try
                 {
-                    foreach (Aspose.Email.Mapi.MapiAttachment attach in ((List<Aspose.Email.Mapi.MapiAttachment>)((Aspose.Email.Mapi.MapiMessageItemBase)(mapiMessageObj)).Attachments))
+                    foreach (Aspose.Email.Mapi.MapiAttachment attach in mapiMessageObj.Attachments)
                     {
 
                         String attachmentName = string.Empty;

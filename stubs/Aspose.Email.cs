@@ -119,14 +119,10 @@ namespace Aspose.Email.Mapi
         public static readonly MapiConversionOptions UnicodeFormat = new MapiConversionOptions();
     }
 
-    public class MapiMessageItemBase
-    {
-        public List<MapiAttachment> Attachments = new List<MapiAttachment>();
-    }
-
-    public class MapiMessage : MapiMessageItemBase, IDisposable
+    public class MapiMessage : IDisposable
     {
         internal MimeMessage mime;
+        public List<MapiAttachment> Attachments = new List<MapiAttachment>();
         public string Subject;
         public string Body;
         public string SenderEmailAddress;
