@@ -100,8 +100,7 @@ namespace QuaveLix
                             if (variables.productType == "1" && variables.emailperfolderCount >= 25)
                                 break;
 
-                            var variablepa = file;
-                            variables.item = variablepa;
+                            variables.item = file;
 
                             Aspose.Email.MailMessage mailmessage = Aspose.Email.MailMessage.Load(file);
                             Aspose.Email.Mapi.MapiMessage mapiMsg = Aspose.Email.Mapi.MapiMessage.FromMailMessage(mailmessage);
@@ -309,7 +308,6 @@ namespace QuaveLix
 
                 if (variables.exportType == "PDF")
                 {
-                    var len = filename.Length;
                     var pdfName = "";
                     try
                     {
@@ -403,7 +401,6 @@ namespace QuaveLix
 
                 if (variables.exportType == "DOC")
                 {
-                    var len = filename.Length;
                     var wordName = "";
                     try
                     {
@@ -444,7 +441,6 @@ namespace QuaveLix
                 }
                 if (variables.exportType == "TXT")
                 {
-                    var len = filename.Length;
                     var textName = "";
                     try
                     {
@@ -721,9 +717,7 @@ namespace QuaveLix
                                     break;
 
 
-                                var variablepa = file;
-
-                                variables.item = variablepa;
+                                variables.item = file;
                                 mailMessage = Aspose.Email.MailMessage.Load(file);
                                 Aspose.Email.Mapi.MapiMessage mapiMsg = Aspose.Email.Mapi.MapiMessage.FromMailMessage(mailMessage);
                                 mw.WriteMessage(mailMessage);
@@ -822,12 +816,10 @@ namespace QuaveLix
                         Log.WriteLog("File : " + files.FullPath);
                         variables.item = files.FullPath;
 
-                        FolderInfo temproot = new FolderInfo();
-
-                        temproot = pst.RootFolder.GetSubFolder(Path.GetFileName(files.Tag));
+                        FolderInfo temproot = pst.RootFolder.GetSubFolder(Path.GetFileName(files.Tag));
                         if (temproot == null)
                         {
-                            rootfolder = pst.RootFolder.AddSubFolder(Path.GetFileName(Path.GetFileName(files.Tag)));
+                            rootfolder = pst.RootFolder.AddSubFolder(Path.GetFileName(files.Tag));
                         }
                         else
                         {
@@ -842,7 +834,7 @@ namespace QuaveLix
                         catch (Exception e)
                         {
 
-                            Log.WriteErrorLog((e.Message).ToString());
+                            Log.WriteErrorLog(e.Message);
 
                             if (mailMessage != null)
                             {
@@ -878,11 +870,10 @@ namespace QuaveLix
                             {
                                 if (i == 0)
                                 {
-                                    FolderInfo temproot1 = new FolderInfo();
-                                    temproot1 = pst.RootFolder.GetSubFolder(Path.GetFileName(fold));
+                                    FolderInfo temproot1 = pst.RootFolder.GetSubFolder(Path.GetFileName(fold));
                                     if (temproot1 == null)
                                     {
-                                        rootfolder = pst.RootFolder.AddSubFolder(Path.GetFileName(Path.GetFileName(fold)));
+                                        rootfolder = pst.RootFolder.AddSubFolder(Path.GetFileName(fold));
                                     }
                                     else
                                     {
@@ -916,8 +907,7 @@ namespace QuaveLix
                                 if (variables.productType == "1" && variables.emailperfolderCount >= 25)
                                     break;
 
-                                var variablepa = file;
-                                variables.item = variablepa;
+                                variables.item = file;
                                 try
                                 {
                                     mailMessage = Aspose.Email.MailMessage.Load(file);
@@ -926,7 +916,7 @@ namespace QuaveLix
                                 catch (Exception e)
                                 {
 
-                                    Log.WriteErrorLog((e.Message).ToString());
+                                    Log.WriteErrorLog(e.Message);
 
                                     if (mailMessage != null)
                                     {
@@ -947,7 +937,7 @@ namespace QuaveLix
                                 }
                                 catch (Exception e)
                                 {
-                                    Log.WriteErrorLog((e.Message).ToString());
+                                    Log.WriteErrorLog(e.Message);
                                 }
                                 variables.emailCount++;
                                 variables.emailperfolderCount++;
@@ -959,7 +949,7 @@ namespace QuaveLix
                         }
                         catch (Exception e)
                         {
-                            Log.WriteErrorLog((e.Message).ToString());
+                            Log.WriteErrorLog(e.Message);
                         }
                     }
 
