@@ -632,9 +632,9 @@ namespace QuaveLix
                                     mw = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(new FileStream(new_mbox_path, FileMode.Append, FileAccess.Write), false);
 
                                 }
-                                catch (Exception xxe)
+                                catch (Exception e)
                                 {
-                                    Console.WriteLine(xxe);
+                                    Console.WriteLine(e);
                                 }
                             }
                         }
@@ -863,10 +863,10 @@ namespace QuaveLix
                             Log.WriteLog("Folder : " + files.FullPath);
                             var tag = files.Tag;
 
-                            String[] pstholder = tag.Split(Path.DirectorySeparatorChar);
+                            String[] folderNames = tag.Split(Path.DirectorySeparatorChar);
                             int i = 0;
-                            FolderInfo temporaryforlder = new FolderInfo();
-                            foreach (String fold in pstholder)
+                            FolderInfo temporaryfolder = new FolderInfo();
+                            foreach (String fold in folderNames)
                             {
                                 if (i == 0)
                                 {
@@ -885,14 +885,14 @@ namespace QuaveLix
                                 }
                                 else
                                 {
-                                    temporaryforlder = parentfolder.GetSubFolder(fold);
-                                    if (temporaryforlder == null)
+                                    temporaryfolder = parentfolder.GetSubFolder(fold);
+                                    if (temporaryfolder == null)
                                     {
                                         parentfolder = parentfolder.AddSubFolder(fold);
                                     }
                                     else
                                     {
-                                        parentfolder = temporaryforlder;
+                                        parentfolder = temporaryfolder;
                                     }
                                     i++;
                                 }
@@ -1042,24 +1042,24 @@ namespace QuaveLix
                         imapSubParent = imapParent;
 
                         Aspose.Email.Clients.Imap.ImapFolderInfo imapFolderInfo2 = null;
-                        string tst = null;
+                        string imapFolderName = null;
 
 
                         if (files.Tag.Contains("  "))
                         {
                             string subtag = files.Tag.Replace("  ", " ");
-                            tst = imapSubParent + "/" + subtag;
+                            imapFolderName = imapSubParent + "/" + subtag;
                         }
                         else
                         {
-                            tst = imapSubParent + "/" + files.Tag;
+                            imapFolderName = imapSubParent + "/" + files.Tag;
                         }
-                        variables.imapClient.ExistFolder(tst, out imapFolderInfo2);
+                        variables.imapClient.ExistFolder(imapFolderName, out imapFolderInfo2);
                         if (imapFolderInfo2 == null)
                         {
                             variables.imapClient.SelectFolder(imapRootFolder);
-                            variables.imapClient.CreateFolder(tst);
-                            imapSubParent = tst;
+                            variables.imapClient.CreateFolder(imapFolderName);
+                            imapSubParent = imapFolderName;
 
                         }
                         else
@@ -1089,23 +1089,23 @@ namespace QuaveLix
 
                             foreach (string fold in tag)
                             {
-                                string tst2 = null;
+                                string imapFolderName = null;
                                 if (fold.Contains("  "))
                                 {
                                     string subfold = fold.Replace("  ", " ");
-                                    tst2 = imapSubParent + "/" + subfold;
+                                    imapFolderName = imapSubParent + "/" + subfold;
                                 }
                                 else
                                 {
-                                    tst2 = imapSubParent + "/" + fold;
+                                    imapFolderName = imapSubParent + "/" + fold;
                                 }
 
-                                variables.imapClient.ExistFolder(tst2, out imapFolderInfo2);
+                                variables.imapClient.ExistFolder(imapFolderName, out imapFolderInfo2);
                                 if (imapFolderInfo2 == null)
                                 {
                                     variables.imapClient.SelectFolder(imapRootFolder);
-                                    variables.imapClient.CreateFolder(tst2);
-                                    imapSubParent = tst2;
+                                    variables.imapClient.CreateFolder(imapFolderName);
+                                    imapSubParent = imapFolderName;
                                 }
                                 else
                                 {
@@ -1200,8 +1200,8 @@ namespace QuaveLix
                 char comma = ',';
                 try
                 {
-                    DateTime dob = mapiMessageObj.DeliveryTime;
-                    csvData += quote + dob.ToString() + quote + comma;//Date
+                    DateTime deliveryTime = mapiMessageObj.DeliveryTime;
+                    csvData += quote + deliveryTime.ToString() + quote + comma;//Date
                 }
                 catch { csvData += quote.ToString() + quote + comma; }
                 try
