@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Collections.Generic;
 using dev_datatree.Nodes;
 using Aspose.Email.Storage.Pst;
 using Aspose.Email;
